@@ -61,15 +61,7 @@ namespace DB.BasicData.DAT
                 SelectSql += " And " + CodeField + "=@parCode";
                 Params.Add(DBSQLTool.GetSqlParameter("@parCode", Code, SqlDbType.NVarChar));
             }
-            SqlConnection Cn = null;
-            try
-            {
-                return DBSQLTool.GetDBTable(SelectSql + " Order By 1", Params, ref Cn);
-            }
-            finally
-            {
-                Cn.Close();
-            }
+            return DBSQLTool.GetDBTable(SelectSql + " Order By 1", Params);
         }
     }
 

@@ -33,7 +33,7 @@ namespace DB.LSBAct.DAT
                 strSQL += " And Exists (Select * From bgtBudget B Where B.bgtOutlayYear=A.codCodeVer And B.bgtDepCode=@parDepCode And B.bgtPlanCode Like A.plnPlanCode + '%')";
                 Params.Add(DBSQLTool.GetSqlParameter("@parDepCode", DepCode, SqlDbType.VarChar));
             }
-            return GetDT(strSQL + " Order By A.plnPlanCode", Params);
+            return DBSQLTool.GetDBTable(strSQL + " Order By A.plnPlanCode", Params);
         }
 
         /// <summary>
@@ -57,20 +57,7 @@ namespace DB.LSBAct.DAT
                 strSQL += " And B.bgtDepCode=@parDepCode";
                 Params.Add(DBSQLTool.GetSqlParameter("@parDepCode", DepCode, SqlDbType.VarChar));
             }
-            return GetDT(strSQL + ") Order By 1", Params);
-        }
-
-        private static DataTable GetDT(string SQL, ParameterCollection Params)
-        {
-            SqlConnection Cn = null;
-            try
-            {
-                return DBSQLTool.GetDBTable(SQL, Params, ref Cn);
-            }
-            finally
-            {
-                Cn.Close();
-            }
+            return DBSQLTool.GetDBTable(strSQL + ") Order By 1", Params);
         }
     }
 

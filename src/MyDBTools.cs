@@ -33,14 +33,16 @@ namespace MyDBTools
 
         public static DataTable GetDBTable(string SQL)
         {
-            SqlConnection Cn = null;
-            try
+            return GetDBTable(SQL, (ParameterCollection)null);
+        }
+
+        /// <summary>查詢結果，用一個新連線，查完關閉</summary>
+        public static DataTable GetDBTable(string SQL, ParameterCollection Params)
+        {
+            using (SqlConnection Cn = NewCn(null))
             {
-                return GetDBTable(SQL, null, ref Cn);
-            }
-            finally
-            {
-                Cn.Close();
+                SqlConnection objCn = Cn;
+                return GetDBTable(SQL, Params, ref objCn);
             }
         }
 

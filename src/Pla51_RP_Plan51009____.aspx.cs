@@ -245,7 +245,7 @@ namespace UI.MelriNo.Web
         private void LoadOulData(string parOulCode)
         {
             System.Data.DataTable dtblQuery;
-            string strDate = (intDefYear + 1911) + "/" + System.DateTime.Today.Month.ToString("00") + System.DateTime.DaysInMonth(intDefYear + 1911, System.DateTime.Today.Month);
+            string strDate = (intDefYear + 1911) + "/" + System.DateTime.Today.Month.ToString("00") + "/" + System.DateTime.DaysInMonth(intDefYear + 1911, System.DateTime.Today.Month);
             int iYear = 0;
             string strPlanCode = "";
             // "B" means plans of earlier years and "A" means all plans of the current year. Any
@@ -305,6 +305,20 @@ namespace UI.MelriNo.Web
         }
         private void LoadPreviousOul()
         {
+            // Outlays of earlier-year visas go in without a "year:" prefix, which BtnPrint_Click reads
+            // as an earlier-year outlay. The unit is chosen as in GetProviesPlan.
+            System.Data.SqlClient.SqlConnection CN = null;
+            System.Data.SqlClient.SqlTransaction TN = null;
+            string strSQLQuery = this.GetLastPlanCodeSQL(this.intDefYear, objParamBox.Get_Mode == "2" ? null : this.DDLBgtDep.SelectedValue, null, null, null, null, 0, null,
+                " Distinct W.acvOutlayCode, W.acvOutlayCode + '   ' + (Select Max(O.oulOutlayName) From codOutlayCode O Where O.codCodeVer=W.acvOutlayYear And O.oulOutlayCode=W.acvOutlayCode)",
+                "W.acvOutlayCode<>''", 0, false, ":");
+            System.Data.DataTable dtblQuery = MsDbFun.GetDbTable(strSQLQuery, null, ref CN, ref TN);
+            CN.Close();
+            ListItemCollection oulItems = this.DDLOul.Items;
+            foreach (System.Data.DataRow dr in dtblQuery.Rows)
+            {
+                WebDDListFun.AddItem(ref oulItems, dr[0].ToString(), dr[1].ToString());
+            }
         }
         #endregion
         #region 計劃獲取
@@ -788,8 +802,8 @@ namespace UI.MelriNo.Web
         #region 检查录入数据是否正确
         private string CheckAllInputData()
         {
-            // Outside mode "2", the budget unit or the work unit must be the user's own unit. When
-            // neither matches, this message is returned, whatever business category is chosen.
+            // Outside mode "2", the budget unit, the work unit or the business category must be the
+            // user's own unit's. When none matches, this message is returned.
             if (objParamBox.Get_Mode != "2")
             {
                 if (DDLBgtDep.SelectedValue.Trim() != strDefDepNo.Trim() && DDLWorkDep.SelectedValue.Trim() != strDefDepNo.Trim())
@@ -802,6 +816,10 @@ namespace UI.MelriNo.Web
                         string RetrunValue = null;
                         System.Data.SqlClient.SqlConnection CN = null;
                         RetrunValue = DBSQLTool.GetDBVal(strSQL, ref CN).ToMyString();
+                        if (RetrunValue != "")
+                        {
+                            return "OK";
+                        }
                     }
                     return "經費單位、執行單位、控帳業務別，其中一項必須選擇本組室。";
                 }

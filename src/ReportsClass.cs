@@ -1297,6 +1297,7 @@ namespace UI.MelriNo.Web
             vSQL.AppendLine("      --,UPPER(E.F_TopSubject) as UnitCode");
             vSQL.AppendLine("      , Max(BD.dptCode) As acvBgtDepCode");
             vSQL.AppendLine("      ,UPPER(SUBSTRING(E.F_DetailSubject,CHARINDEX('3-',E.F_DetailSubject),60)) as acvOutlayCode");
+            vSQL.AppendLine("      ," + parAcmYear + " As acvOutlayYear");
             vSQL.AppendLine("      ,SUM(CASE WHEN E.F_DetailSubject LIKE '0-1154.1-%' THEN E.F_Money*(E.F_DC*2-1) ELSE 0 END) As [暫付數]");
             vSQL.AppendLine("      ,SUM(CASE WHEN E.F_DetailSubject LIKE '0-5.1-%' THEN E.F_Money*(E.F_DC*2-1) ELSE 0 END) As [實支數]");
             vSQL.AppendLine("      FROM " + strYear + " E --JOIN Y103_AccMain M ON M.PK_MainNo=E.PFK_MainNo AND M.F_VouKind=E.F_VouKind");
@@ -1328,7 +1329,7 @@ namespace UI.MelriNo.Web
 
             else
             {
-                parvTmp.Add(MyDBTools.DBSQLTool.GetSqlParameter("@parEDate", parEDate, System.Data.SqlDbType.DateTime));
+                parvTmp.Add(MyDBTools.DBSQLTool.GetSqlParameter("@parEDate", tvalDate, System.Data.SqlDbType.DateTime));
             }
 
             DataTable outDT = MyDBTools.DBSQLTool.GetDBTable(vtmpSQLSte, parvTmp, ref parSqlCn, ref parSqlTrans);

@@ -35,14 +35,23 @@ sealed class Session
         {
             while (ReadMessage(out byte type, out byte[] data))
             {
-                switch (type)
+                try
                 {
-                    case 0x12: PreLogin(); break;
-                    case 0x10: Login(data); break;
-                    case 0x01: Run(Encoding.Unicode.GetString(data, SkipHeaders(data), data.Length - SkipHeaders(data)), new(), false); break;
-                    case 0x03: Rpc(data); break;
-                    case 0x06: Done(0xFD, 0x0020, 0); break;
-                    default: Done(0xFD, 0, 0); break;
+                    switch (type)
+                    {
+                        case 0x12: PreLogin(); break;
+                        case 0x10: Login(data); break;
+                        case 0x01: Run(Encoding.Unicode.GetString(data, SkipHeaders(data), data.Length - SkipHeaders(data)), new(), false); break;
+                        case 0x03: Rpc(data); break;
+                        case 0x06: Done(0xFD, 0x0020, 0); break;
+                        default: Done(0xFD, 0, 0); break;
+                    }
+                }
+                catch (Exception e) when (e is not IOException)
+                {
+                    _out = new MemoryStream();
+                    Error(e.Message);
+                    Done(0xFD, 0x0002, 0);
                 }
                 Flush();
             }
@@ -321,6 +330,13 @@ sealed class Session
                             b = Bytes(n);
                         }
                         return type is 0xE7 or 0xEF ? Encoding.Unicode.GetString(b) : type is 0xA7 or 0xAF ? Encoding.Latin1.GetString(b) : b;
+                    }
+                case 0x63: case 0x23:
+                    {
+                        Skip(4 + 5);
+                        int n = BitConverter.ToInt32(Bytes(4));
+                        if (n == -1) return null;
+                        return type == 0x63 ? Encoding.Unicode.GetString(Bytes(n)) : Encoding.Latin1.GetString(Bytes(n));
                     }
                 default:
                     throw new InvalidOperationException("Unsupported parameter type 0x" + type.ToString("X2"));
