@@ -79,7 +79,7 @@ namespace MelriNo.Tests
             {
                 string type = Attr(m.Value, "type"), name = Attr(m.Value, "name");
                 if (name == null || type == "submit" || (type == "checkbox" && !m.Value.Contains("checked"))) continue;
-                fields.Add(P(name, type == "checkbox" ? "on" : Attr(m.Value, "value") ?? ""));
+                fields.Add(P(name, Attr(m.Value, "value") ?? (type == "checkbox" ? "on" : "")));
             }
             foreach (Match m in Regex.Matches(Page, "<select[^>]*>(.*?)</select>", RegexOptions.Singleline))
             {

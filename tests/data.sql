@@ -17,7 +17,7 @@ INSERT INTO codPlanCode VALUES (115, 'P-02', N'科學研究', 2, '2026/01/01', '
 INSERT INTO codPlanCode VALUES (115, 'P-0201', N'基礎研究', 3, '2026/01/01', '', '')
 INSERT INTO codPlanCode VALUES (115, 'P-020101', N'材料研究', 4, '2026/01/01', '', '')
 INSERT INTO codPlanCode VALUES (115, 'P-020102', N'能源研究', 4, '2026/01/01', '', '')
-INSERT INTO codPlanCode VALUES (115, 'P-03', N'停辦計畫', 2, '2026/01/01', 'Y', '2026/06/30')
+INSERT INTO codPlanCode VALUES (115, 'P-03', N'停辦計畫', 2, '2026/01/01', 'Y', '2026/01/01')
 INSERT INTO codPlanCode VALUES (115, 'P-04', N'明年計畫', 2, '2027/01/01', '', '')
 INSERT INTO codPlanCode VALUES (114, 'P-02', N'科學研究', 2, '2025/01/01', '', '')
 INSERT INTO codPlanCode VALUES (114, 'P-0201', N'基礎研究', 3, '2025/01/01', '', '')

@@ -266,11 +266,25 @@ namespace Excel
             return true;
         }
 
+        /// <summary>Merges the cells; merged areas that overlap it become one, as in Excel</summary>
         public object Merge(object Across)
         {
-            if (_row1 != _row2 || _col1 != _col2)
+            ISheet objSheet = _sheet.Sheet;
+            CellRangeAddress objArea = new CellRangeAddress(_row1 - 1, _row2 - 1, _col1 - 1, _col2 - 1);
+            for (int i = objSheet.NumMergedRegions - 1; i >= 0; i--)
             {
-                _sheet.Sheet.AddMergedRegion(new CellRangeAddress(_row1 - 1, _row2 - 1, _col1 - 1, _col2 - 1));
+                CellRangeAddress objOld = objSheet.GetMergedRegion(i);
+                if (objOld.FirstRow <= objArea.LastRow && objArea.FirstRow <= objOld.LastRow && objOld.FirstColumn <= objArea.LastColumn && objArea.FirstColumn <= objOld.LastColumn)
+                {
+                    objArea = new CellRangeAddress(Math.Min(objOld.FirstRow, objArea.FirstRow), Math.Max(objOld.LastRow, objArea.LastRow),
+                                                   Math.Min(objOld.FirstColumn, objArea.FirstColumn), Math.Max(objOld.LastColumn, objArea.LastColumn));
+                    objSheet.RemoveMergedRegion(i);
+                    i = objSheet.NumMergedRegions;
+                }
+            }
+            if (objArea.NumberOfCells > 1)
+            {
+                objSheet.AddMergedRegion(objArea);
             }
             return true;
         }
