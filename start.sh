@@ -50,5 +50,5 @@ nginx -c "$run/nginx.conf" &
 for port in "$sql_port" "$fcgi_port" "$web_port"; do
   for _ in $(seq 1 100); do (exec 3<>"/dev/tcp/127.0.0.1/$port") 2>/dev/null && break; sleep 0.2; done
 done
-echo "Sign in at http://127.0.0.1:$web_port/SignIn.axd"
+echo "Sign in at http://127.0.0.1:$web_port/SignIn.axd?ReturnUrl=%2fFrmPrint02.aspx%3fMode%3d2%26RptFlag%3d52"
 wait

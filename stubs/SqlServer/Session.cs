@@ -74,6 +74,12 @@ sealed class Session
         {
             if (!ReadExactly(header)) { data = null; return false; }
             type = header[0];
+            if ((header[1] & 0x08) != 0)
+            {
+                // a pooled connection taken again is reset: its temp tables go, as on SQL Server
+                Program.DropTables(_tempTables);
+                _tempTables.Clear();
+            }
             var body = new byte[BinaryPrimitives.ReadUInt16BigEndian(header.AsSpan(2)) - 8];
             if (!ReadExactly(body)) { data = null; return false; }
             message.Write(body);
