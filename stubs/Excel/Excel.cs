@@ -19,8 +19,9 @@ namespace Excel
     public class Worksheet
     {
         internal readonly ISheet Sheet;
-        // styles made by a change of one property, so that a workbook keeps few styles and fonts
+        // styles made by a change of one property, and fonts, so that a workbook keeps few of them
         private readonly Dictionary<string, ICellStyle> _styles = new Dictionary<string, ICellStyle>();
+        private readonly Dictionary<string, IFont> _fonts = new Dictionary<string, IFont>();
 
         internal Worksheet(ISheet Sheet)
         {
@@ -75,19 +76,17 @@ namespace Excel
 
         internal IFont GetFont(bool Bold, double Size, string Name)
         {
-            string strKey = "Font|" + Bold + "|" + Size + "|" + Name;
-            ICellStyle objStyle;
-            if (!_styles.TryGetValue(strKey, out objStyle))
+            string strKey = Bold + "|" + Size + "|" + Name;
+            IFont objFont;
+            if (!_fonts.TryGetValue(strKey, out objFont))
             {
-                IFont objFont = Sheet.Workbook.CreateFont();
+                objFont = Sheet.Workbook.CreateFont();
                 objFont.IsBold = Bold;
                 objFont.FontHeightInPoints = Size;
                 objFont.FontName = Name;
-                objStyle = Sheet.Workbook.CreateCellStyle();
-                objStyle.SetFont(objFont);
-                _styles[strKey] = objStyle;
+                _fonts[strKey] = objFont;
             }
-            return objStyle.GetFont(Sheet.Workbook);
+            return objFont;
         }
     }
 
