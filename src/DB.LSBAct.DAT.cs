@@ -175,7 +175,7 @@ namespace DB.LSBAct.DAT
                 + " Where B.bgtYear=@parAcmYear" + strBgt;
             // 分組欄依 GroupOrder 的順序，小計如 ROLLUP；ShowLevelFlag 1 時分組的計畫及用途別代碼也計入其上層代碼
             string[] arrKeys = { "plnPlanCode", "oulOutlayCode", "acmBgtUnitNo", "oulKind" };
-            string[] arrLevelJoin = { " Left Join codPlanCode PL On PL.codCodeVer=D.Ver And D.plnPlanCode Like PL.plnPlanCode + '%'" + LevelWhere(Pars, "PL.plnLevel", plnLevel),
+            string[] arrLevelJoin = ShowLevelFlag != 1 ? null : new[] { " Left Join codPlanCode PL On PL.codCodeVer=D.Ver And D.plnPlanCode Like PL.plnPlanCode + '%'" + LevelWhere(Pars, "PL.plnLevel", plnLevel),
                                       " Left Join codOutlayCode OL On OL.codCodeVer=D.Ver And D.oulOutlayCode Like OL.oulOutlayCode + '%'" + LevelWhere(Pars, "OL.oulLevel", oulLevel) };
             string[] arrLevelKey = { "IsNull(PL.plnPlanCode, D.plnPlanCode)", "IsNull(OL.oulOutlayCode, D.oulOutlayCode)" };
             List<string> lstGroup = new List<string>();

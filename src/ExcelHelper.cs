@@ -112,7 +112,7 @@ namespace ExcelHelper
             for (int r = objSheet.FirstRowNum; r <= objSheet.LastRowNum; r++)
             {
                 IRow objRow = objSheet.GetRow(r);
-                if (objRow == null || (r >= intMarkRow && r < intMarkRow + Math.Max(DT.Rows.Count, 1) && DT.Rows.Count > 0))
+                if (objRow == null || (r >= intMarkRow && r < intMarkRow + DT.Rows.Count))
                 {
                     continue;
                 }
