@@ -3,6 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Web.UI.WebControls;
 using MyDBTools;
+using MySessionTools;
 
 namespace ToolsFun
 {
@@ -75,11 +76,11 @@ namespace ToolsFun
             return (ROCFlag ? DateValue.Year - 1911 : DateValue.Year).ToString() + strDate;
         }
 
-        /// <summary>日期的民國年，沒有日期時為今年</summary>
+        /// <summary>日期的民國年，沒有日期時為工作年度(登入的年度)</summary>
         public static int GetWorkCYear(string DateStr, int Kind)
         {
             string strDate = StrToDate(DateStr, 1);
-            return (strDate == "" ? DateTime.Today.Year : int.Parse(strDate.Substring(0, 4))) - 1911;
+            return strDate == "" ? StrFun.atoi(SessionManager.Default_Year) : int.Parse(strDate.Substring(0, 4)) - 1911;
         }
     }
 
