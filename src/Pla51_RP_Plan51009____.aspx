@@ -17,8 +17,8 @@
                     <asp:TextBox ID="TBEDate" runat="server" /><ComponentArt:Calendar ID="UCEDate" runat="server" />
                     <asp:CheckBox ID="CBMonthly" runat="server" Text="按月" /></td></tr>
             <tr><td><asp:Label ID="Label1" runat="server" Text="分類條件" /></td>
-                <td><asp:ListBox ID="ListBox1" runat="server" Rows="4" />
-                    <asp:ListBox ID="ListBox2" runat="server" Rows="4">
+                <td><asp:ListBox ID="ListBox1" runat="server" Rows="4" ondblclick="MoveGroupItem(this, 'ListBox2')" />
+                    <asp:ListBox ID="ListBox2" runat="server" Rows="4" ondblclick="MoveGroupItem(this, 'ListBox1')">
                         <asp:ListItem Value="計">計畫</asp:ListItem>
                         <asp:ListItem Value="用">用途別</asp:ListItem>
                         <asp:ListItem Value="預">經費單位</asp:ListItem>
@@ -65,5 +65,20 @@
         <asp:Button ID="BtnPrint" runat="server" Text="列印" OnClick="BtnPrint_Click" />
         <asp:GridView ID="GridView1" runat="server" />
     </form>
+    <script type="text/javascript">
+        // 分類條件: a double-click moves the item to the other list; TBGroupFiled holds ListBox1's values in order
+        function MoveGroupItem(list, toId) {
+            if (list.selectedIndex < 0) return;
+            document.getElementById(toId).appendChild(list.options[list.selectedIndex]);
+            var groups = "", items = document.getElementById("ListBox1").options;
+            for (var i = 0; i < items.length; i++) groups += items[i].value;
+            document.getElementById("TBGroupFiled").value = groups;
+        }
+        // a moved item was not rendered in the list it sits in now: post no selection, which event validation would refuse
+        document.getElementById("form1").addEventListener("submit", function () {
+            document.getElementById("ListBox1").selectedIndex = -1;
+            document.getElementById("ListBox2").selectedIndex = -1;
+        });
+    </script>
 </body>
 </html>

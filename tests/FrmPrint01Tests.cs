@@ -62,9 +62,11 @@ namespace MelriNo.Tests
             var browser = new Browser().SignIn("D02");
             browser.Open(Page + "?Mode=1&RptFlag=51&GroupOrder=計");
             Assert.Equal(new[] { "", "D02" }, browser.Options("DDLBgtDep").Select(o => o.Value));
-            var response = browser.Press("BtnPrint", P("DDLWorkDep", "D03"));
+            var response = browser.Press("BtnPrint", P("DDLWorkDep", "D03"), P("TBGroupFiled", "預計"));
             Assert.Equal("text/html", response.Content.Headers.ContentType.MediaType);
             Assert.Contains("alert('經費單位、執行單位、控帳業務別，其中一項必須選擇本組室。');", browser.Page);
+            // the grouping as moved on the page comes back with it
+            Assert.Equal(new[] { "預", "計" }, browser.Options("ListBox1").Select(o => o.Value));
 
             browser.Open(Page + "?Mode=1&RptFlag=51&GroupOrder=計");
             var sheet = Workbook(browser.Press("BtnPrint", P("DDLWorkDep", "D03"), P("DDLBiz", "115:Z1")), "Report51.xls").GetSheetAt(0);
