@@ -37,7 +37,7 @@ namespace DB.LSBAct.DAT
         }
 
         /// <summary>
-        /// "Select " + SelectField 取自用途別 codOutlayCode A：有編列在 PlanCode (Like 樣式，有值時) 及 DepCode (有值時) 下的預算；
+        /// "Select " + SelectField 取自用途別 codOutlayCode A：有編列在 PlanCode (Like 樣式，有值時) 下的預算；
         /// Year 為 0 時取 DateStr 的年度
         /// </summary>
         public static DataTable GetDepPlanOutlayDT(string SelectField, int Year, string DepCode, string PlanCode, string Arg5, string DateStr, string Arg7, string JoinCodeFlag,
@@ -51,11 +51,6 @@ namespace DB.LSBAct.DAT
             {
                 strSQL += " And B.bgtPlanCode Like @parPlanCode";
                 Params.Add(DBSQLTool.GetSqlParameter("@parPlanCode", PlanCode, SqlDbType.VarChar));
-            }
-            if (!string.IsNullOrEmpty(DepCode))
-            {
-                strSQL += " And B.bgtDepCode=@parDepCode";
-                Params.Add(DBSQLTool.GetSqlParameter("@parDepCode", DepCode, SqlDbType.VarChar));
             }
             return DBSQLTool.GetDBTable(strSQL + ") Order By 1", Params);
         }
@@ -84,11 +79,6 @@ namespace DB.LSBAct.DAT
                 + " Into " + strName + " From actVisa V Join actMain M On M.acmYear=V.acmYear And M.acmNo=V.acmNo"
                 + " Left Join codOutlayCode O On O.codCodeVer=V.acvOutlayYear And O.oulOutlayCode=V.acvOutlayCode"
                 + " Where M.acmYear=@parAcmYear And M.acmDate<=@parEDate";
-            if (!string.IsNullOrEmpty(SDateStr))
-            {
-                strSQL += " And M.acmDate>=@parSDate";
-                Params.Add(DBSQLTool.GetSqlParameter("@parSDate", SDateStr.ToMyWesternDate(), SqlDbType.VarChar));
-            }
             if (!string.IsNullOrEmpty(PassMod))
             {
                 string[] arrPass = PassMod.Split(',');

@@ -195,11 +195,6 @@ namespace ExcelHelper
             {
                 objRpt.DataTableToExcel(parDT, 1, null);
             }
-            if (!string.IsNullOrEmpty(parPageFormat))
-            {
-                objRpt.SetFirstPageNumber = parBPageNo;
-                objRpt.SetCenterFooter = parPageFormat;
-            }
             objRpt.SetLastRowQty = parLastRowQty.ToString();
             objRpt.IsDownloadFile = parDownLoadFlag;
             objRpt.OutputExcelFile("XLS");

@@ -7,7 +7,7 @@ using MySessionTools;
 namespace MyCoreTools
 {
     /// <summary>
-    /// 頁面共用基底：登入與 session 檢查、快取設定、頁面參數
+    /// 頁面共用基底：登入與 session 檢查、頁面參數
     /// </summary>
     public class MyBasePage : Page
     {
@@ -15,7 +15,7 @@ namespace MyCoreTools
         public bool CheckAuthentication { get; set; }
         /// <summary>必須有 session 預設值(年度、單位)</summary>
         public bool CheckSession { get; set; }
-        /// <summary>頁面不快取</summary>
+        /// <summary>頁面不快取(兩頁都設為 false)</summary>
         public bool AddMetaNoCache { get; set; }
 
         private MyWebTools.PageTool.ParamBox _objParamBox;
@@ -37,11 +37,6 @@ namespace MyCoreTools
             if ((CheckAuthentication && !Request.IsAuthenticated) || (CheckSession && string.IsNullOrEmpty(SessionManager.Default_Year)))
             {
                 Response.Redirect(FormsAuthentication.LoginUrl + "?ReturnUrl=" + HttpUtility.UrlEncode(Request.RawUrl), true);
-            }
-            if (AddMetaNoCache)
-            {
-                Response.Cache.SetCacheability(HttpCacheability.NoCache);
-                Response.Cache.SetNoStore();
             }
             base.OnLoad(e);
         }

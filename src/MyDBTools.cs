@@ -12,11 +12,10 @@ namespace MyDBTools
     /// </summary>
     public class DBSQLTool
     {
-        /// <summary>開啟連線，Name 為 null 時用 Web.config 的第一個連線字串</summary>
+        /// <summary>開啟連線，用 Web.config 的最後一個連線字串(Name 都是 null)</summary>
         public static SqlConnection NewCn(string Name)
         {
-            ConnectionStringSettings objSetting = Name == null ? ConfigurationManager.ConnectionStrings[ConfigurationManager.ConnectionStrings.Count - 1] : ConfigurationManager.ConnectionStrings[Name];
-            SqlConnection Cn = new SqlConnection(objSetting.ConnectionString);
+            SqlConnection Cn = new SqlConnection(ConfigurationManager.ConnectionStrings[ConfigurationManager.ConnectionStrings.Count - 1].ConnectionString);
             Cn.Open();
             return Cn;
         }

@@ -120,36 +120,16 @@ namespace Excel
             }
         }
 
-        /// <summary>The first cell's value (null when empty); setting it sets every cell</summary>
+        /// <summary>Sets every cell to the text or number</summary>
         public object Value
         {
-            get
-            {
-                ICell objCell = _sheet.GetCell(_row1, _col1);
-                CellType objType = objCell.CellType == CellType.Formula ? objCell.CachedFormulaResultType : objCell.CellType;
-                switch (objType)
-                {
-                    case CellType.Numeric:
-                        return objCell.NumericCellValue;
-                    case CellType.String:
-                        return objCell.StringCellValue == "" ? null : objCell.StringCellValue;
-                    case CellType.Boolean:
-                        return objCell.BooleanCellValue;
-                    default:
-                        return null;
-                }
-            }
             set
             {
                 foreach (ICell objCell in EachCell())
                 {
-                    if (value == null)
+                    if (value is string)
                     {
-                        objCell.SetCellType(CellType.Blank);
-                    }
-                    else if (value is string || value is bool)
-                    {
-                        objCell.SetCellValue(value.ToString());
+                        objCell.SetCellValue((string)value);
                     }
                     else
                     {
@@ -159,10 +139,22 @@ namespace Excel
             }
         }
 
+        /// <summary>The first cell's text or number (null when empty)</summary>
         public object Value2
         {
-            get { return Value; }
-            set { Value = value; }
+            get
+            {
+                ICell objCell = _sheet.GetCell(_row1, _col1);
+                switch (objCell.CellType)
+                {
+                    case CellType.Numeric:
+                        return objCell.NumericCellValue;
+                    case CellType.String:
+                        return objCell.StringCellValue == "" ? null : objCell.StringCellValue;
+                    default:
+                        return null;
+                }
+            }
         }
 
         public Font Font

@@ -24,7 +24,7 @@ static class Program
         _db.Open();
         Functions.Register(_db);
         foreach (var file in args.Skip(2))
-            foreach (var (sql, _, _) in Translator.Translate(File.ReadAllText(file), name => name))
+            foreach (var (sql, _) in Translator.Translate(File.ReadAllText(file), name => name))
                 using (var cmd = new SqliteCommand(sql, _db)) cmd.ExecuteNonQuery();
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
@@ -42,7 +42,7 @@ static class Program
     {
         lock (_lock)
         {
-            foreach (var (text, created, dropped) in Translator.Translate(sql, tableName))
+            foreach (var (text, created) in Translator.Translate(sql, tableName))
             {
                 using var cmd = new SqliteCommand(text, _db);
                 foreach (var p in parameters)
@@ -53,7 +53,6 @@ static class Program
                     else onCount(reader.RecordsAffected);
                 }
                 if (created != null) tempTables.Add(created);
-                if (dropped != null) tempTables.Remove(dropped);
             }
         }
     }
@@ -74,9 +73,9 @@ static class Functions
         db.CreateCollation("NOCASE", (a, b) => string.Compare(a, b, StringComparison.OrdinalIgnoreCase));
         db.CreateFunction("tsql_add", (object a, object b) => Add(a, b), true);
         db.CreateFunction("len", (object s) => s is null or DBNull ? null : (object)(long)Text(s).TrimEnd(' ').Length, true);
-        db.CreateFunction("str", (object[] a) => Str(a), true);
-        db.CreateFunction("charindex", (object[] a) => a[0] is null or DBNull || a[1] is null or DBNull ? null
-            : (object)(long)(Text(a[1]).IndexOf(Text(a[0]), a.Length > 2 ? Math.Max(0, (int)Number(a[2]) - 1) : 0, StringComparison.OrdinalIgnoreCase) + 1), true);
+        db.CreateFunction("str", (object a) => Str(a), true);
+        db.CreateFunction("charindex", (object a, object b) => a is null or DBNull || b is null or DBNull ? null
+            : (object)(long)(Text(b).IndexOf(Text(a), StringComparison.OrdinalIgnoreCase) + 1), true);
     }
 
     static string Text(object o) => Convert.ToString(o, CultureInfo.InvariantCulture);
@@ -93,12 +92,11 @@ static class Functions
         return sum == Math.Floor(sum) && (a is long || b is long) && Math.Abs(sum) < long.MaxValue ? (object)(long)sum : sum;
     }
 
-    // STR(number[, length[, decimals]]): right-aligned in length characters (10), '*' when it does not fit
-    static object Str(object[] a)
+    // STR(number): rounded to a whole number, right-aligned in 10 characters, '*' when it does not fit
+    static object Str(object a)
     {
-        if (a[0] is null or DBNull) return null;
-        int length = a.Length > 1 ? (int)Number(a[1]) : 10, decimals = a.Length > 2 ? (int)Number(a[2]) : 0;
-        string s = Math.Round(Number(a[0]), decimals, MidpointRounding.AwayFromZero).ToString("F" + decimals, CultureInfo.InvariantCulture);
-        return s.Length > length ? new string('*', length) : s.PadLeft(length);
+        if (a is null or DBNull) return null;
+        string s = Math.Round(Number(a), MidpointRounding.AwayFromZero).ToString("F0", CultureInfo.InvariantCulture);
+        return s.Length > 10 ? new string('*', 10) : s.PadLeft(10);
     }
 }

@@ -2,7 +2,6 @@
 using System.Buffers.Binary;
 using System.Globalization;
 using System.Net.Sockets;
-using System.Numerics;
 using System.Text;
 using Microsoft.Data.Sqlite;
 
@@ -216,14 +215,13 @@ sealed class Session
                 var values = rows.Select(row => row[c]).Where(v => v is not DBNull).ToList();
                 types[c] = values.Count == 0 ? (reader.GetDataTypeName(c).Contains("INT", StringComparison.OrdinalIgnoreCase) ? 'i' : 's')
                     : values.All(v => v is long l && l >= int.MinValue && l <= int.MaxValue) ? 'i'
-                    : values.All(v => v is long) ? 'l' : values.All(v => v is long or double) ? 'f' : values.All(v => v is byte[]) ? 'b' : 's';
+                    : values.All(v => v is long) ? 'l' : values.All(v => v is long or double) ? 'f' : 's';
                 _out.Write(new byte[] { 0, 0, 0, 0, 0x09, 0x00 });
                 switch (types[c])
                 {
                     case 'i': _out.Write(new byte[] { 0x26, 4 }); break;
                     case 'l': _out.Write(new byte[] { 0x26, 8 }); break;
                     case 'f': _out.Write(new byte[] { 0x6D, 8 }); break;
-                    case 'b': _out.WriteByte(0xA5); WriteUInt16(8000); break;
                     default: _out.WriteByte(0xE7); WriteUInt16(8000); _out.Write(Collation); break;
                 }
                 _out.Write(BVarChar(reader.GetName(c)));
@@ -240,7 +238,7 @@ sealed class Session
                         case 'l': if (v is DBNull) _out.WriteByte(0); else { _out.WriteByte(8); _out.Write(BitConverter.GetBytes((long)v)); } break;
                         case 'f': if (v is DBNull) _out.WriteByte(0); else { _out.WriteByte(8); _out.Write(BitConverter.GetBytes(Convert.ToDouble(v))); } break;
                         default:
-                            byte[] bytes = v is DBNull ? null : v as byte[] ?? Encoding.Unicode.GetBytes(Convert.ToString(v, CultureInfo.InvariantCulture));
+                            byte[] bytes = v is DBNull ? null : Encoding.Unicode.GetBytes(Convert.ToString(v, CultureInfo.InvariantCulture));
                             if (bytes != null && bytes.Length > 8000) bytes = bytes[..8000];
                             WriteUInt16(bytes == null ? 0xFFFF : bytes.Length);
                             if (bytes != null) _out.Write(bytes);
@@ -293,34 +291,19 @@ sealed class Session
             byte type = Byte();
             switch (type)
             {
-                case 0x26: case 0x68: case 0x6D: case 0x6F:
+                case 0x26: case 0x6F:
                     {
                         Byte();
                         int n = Byte();
                         if (n == 0) return null;
                         var b = Bytes(n);
-                        return type switch
-                        {
-                            0x6D => n == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b),
-                            0x6F => Date(n == 4 ? BitConverter.ToUInt16(b) : BitConverter.ToInt32(b),
-                                n == 4 ? BitConverter.ToUInt16(b, 2) * 60.0 : BitConverter.ToUInt32(b, 4) / 300.0),
-                            _ => n switch { 1 => (long)b[0], 2 => (long)BitConverter.ToInt16(b), 4 => (long)BitConverter.ToInt32(b), _ => BitConverter.ToInt64(b) },
-                        };
+                        // smallint, or datetime (days since 1900, then 1/300 seconds)
+                        return type == 0x6F ? Date(BitConverter.ToInt32(b), BitConverter.ToUInt32(b, 4) / 300.0) : (long)BitConverter.ToInt16(b);
                     }
-                case 0x6A: case 0x6C:
-                    {
-                        Byte(); Byte();
-                        int scale = Byte(), n = Byte();
-                        if (n == 0) return null;
-                        int sign = Byte();
-                        decimal d = (decimal)new BigInteger(Bytes(n - 1), isUnsigned: true) / (decimal)Math.Pow(10, scale);
-                        d = sign == 1 ? d : -d;
-                        return d == Math.Floor(d) ? (object)(long)d : (double)d;
-                    }
-                case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5: case 0xAD:
+                case 0xE7: case 0xA7:
                     {
                         int max = UInt16();
-                        if (type != 0xA5 && type != 0xAD) Skip(5);
+                        Skip(5);
                         byte[] b;
                         if (max == 0xFFFF)
                         {
@@ -335,14 +318,14 @@ sealed class Session
                             if (n == 0xFFFF) return null;
                             b = Bytes(n);
                         }
-                        return type is 0xE7 or 0xEF ? Encoding.Unicode.GetString(b) : type is 0xA7 or 0xAF ? Encoding.Latin1.GetString(b) : b;
+                        return type == 0xE7 ? Encoding.Unicode.GetString(b) : Encoding.Latin1.GetString(b);
                     }
-                case 0x63: case 0x23:
+                case 0x63:
                     {
                         Skip(4 + 5);
                         int n = BitConverter.ToInt32(Bytes(4));
                         if (n == -1) return null;
-                        return type == 0x63 ? Encoding.Unicode.GetString(Bytes(n)) : Encoding.Latin1.GetString(Bytes(n));
+                        return Encoding.Unicode.GetString(Bytes(n));
                     }
                 default:
                     throw new InvalidOperationException("Unsupported parameter type 0x" + type.ToString("X2"));

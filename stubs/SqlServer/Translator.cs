@@ -23,22 +23,21 @@ sealed class Translator : TSqlFragmentVisitor
         _sorted = _special.OrderBy(f => f.StartOffset).ThenByDescending(f => f.FragmentLength).ToList();
     }
 
-    /// <summary>The batch's statements in SQLite, each with the temp table it creates or drops (or null).</summary>
-    public static List<(string Sql, string Created, string Dropped)> Translate(string sql, Func<string, string> tableName)
+    /// <summary>The batch's statements in SQLite, each with the temp table it creates (or null).</summary>
+    public static List<(string Sql, string Created)> Translate(string sql, Func<string, string> tableName)
     {
         var script = new TSql160Parser(false).Parse(new StringReader(sql), out var errors);
         if (errors.Count > 0)
             throw new InvalidOperationException($"Incorrect syntax near '{errors[0].Message}' (line {errors[0].Line}).");
         var t = new Translator(sql, script, tableName);
-        var list = new List<(string, string, string)>();
+        var list = new List<(string, string)>();
         foreach (var batch in ((TSqlScript)script).Batches)
             foreach (var statement in batch.Statements)
             {
-                string created = null, dropped = null;
+                string created = null;
                 if (statement is SelectStatement { Into: not null } s) created = t.Name(s.Into.BaseIdentifier);
                 if (statement is CreateTableStatement c) created = t.Name(c.SchemaObjectName.BaseIdentifier);
-                if (statement is DropTableStatement d) dropped = t.Name(d.Objects[0].BaseIdentifier);
-                list.Add((t.Render(statement), created, dropped));
+                list.Add((t.Render(statement), created));
             }
         return list;
     }
@@ -49,7 +48,6 @@ sealed class Translator : TSqlFragmentVisitor
         {
             case BinaryExpression { BinaryExpressionType: BinaryExpressionType.Add }:
             case ConvertCall:
-            case CastCall:
             case StringLiteral { IsNational: true }:
             case SelectStatement { Into: not null }:
                 _special.Add(node);
@@ -94,9 +92,7 @@ sealed class Translator : TSqlFragmentVisitor
             case BinaryExpression b:
                 return "tsql_add(" + Render(b.FirstExpression) + ", " + Render(b.SecondExpression) + ")";
             case ConvertCall c:
-                return Convert(c.DataType, Render(c.Parameter));
-            case CastCall c:
-                return Convert(c.DataType, Render(c.Parameter));
+                return Convert((SqlDataTypeReference)c.DataType, Render(c.Parameter));
             case StringLiteral s:
                 return "'" + s.Value.Replace("'", "''") + "'";
             case Identifier i when i.Value.StartsWith('#'):
@@ -116,22 +112,10 @@ sealed class Translator : TSqlFragmentVisitor
         throw new InvalidOperationException(f.GetType().Name);
     }
 
-    static string Convert(DataTypeReference type, string value)
+    // CONVERT(varchar(n), value): the text cut to n characters (30 when no length is given)
+    static string Convert(SqlDataTypeReference type, string value)
     {
-        if (type is not SqlDataTypeReference r) return value;
-        if (IsText(r.SqlDataTypeOption))
-        {
-            string length = r.Parameters.Count > 0 ? r.Parameters[0].Value : "30";
-            return length.Equals("max", StringComparison.OrdinalIgnoreCase)
-                ? "CAST(" + value + " AS TEXT)" : "substr(CAST(" + value + " AS TEXT), 1, " + length + ")";
-        }
-        return r.SqlDataTypeOption switch
-        {
-            SqlDataTypeOption.Int or SqlDataTypeOption.SmallInt or SqlDataTypeOption.TinyInt or SqlDataTypeOption.BigInt
-                or SqlDataTypeOption.Bit => "CAST(" + value + " AS INTEGER)",
-            SqlDataTypeOption.Decimal or SqlDataTypeOption.Numeric or SqlDataTypeOption.Money or SqlDataTypeOption.Float
-                or SqlDataTypeOption.Real => "CAST(" + value + " AS NUMERIC)",
-            _ => value,
-        };
+        string length = type.Parameters.Count > 0 ? type.Parameters[0].Value : "30";
+        return "substr(CAST(" + value + " AS TEXT), 1, " + length + ")";
     }
 }
