@@ -15,7 +15,7 @@ namespace MyCoreTools
         public bool CheckAuthentication { get; set; }
         /// <summary>必須有 session 預設值(年度、單位)</summary>
         public bool CheckSession { get; set; }
-        /// <summary>頁面不快取(兩頁都設為 false)</summary>
+        /// <summary>頁面不快取：兩頁都設為 false，所以沒有作用</summary>
         public bool AddMetaNoCache { get; set; }
 
         private MyWebTools.PageTool.ParamBox _objParamBox;
