@@ -143,12 +143,13 @@ namespace UI.MelriNo.Web
             li直接成本.Text = "全部(本年度)";
             // "A" and "B" go in at positions 1 and 2, behind whatever item the binding put first.
             // BtnPrint_Click treats these two values as whole-year choices, not as plan codes.
-            DDLPlan.Items.Insert(1, li直接成本);
+            // With no item bound they are the only two.
+            DDLPlan.Items.Insert(System.Math.Min(1, DDLPlan.Items.Count), li直接成本);
 
             System.Web.UI.WebControls.ListItem li間接成本 = new System.Web.UI.WebControls.ListItem();
             li間接成本.Value = "B";
             li間接成本.Text = "全部(以前年度)";
-            DDLPlan.Items.Insert(2, li間接成本);
+            DDLPlan.Items.Insert(System.Math.Min(2, DDLPlan.Items.Count), li間接成本);
 
 
         }
@@ -430,6 +431,11 @@ namespace UI.MelriNo.Web
 
                 //抓取民國年生成西元年日期
                 TBEDate.Text = WebDateFun.StrToDate(TBEDate.Text, 31);
+                if (TBEDate.Text == "")
+                {
+                    MyWebTools.WebMsgBox.Show("請輸入正確的截止日期");
+                    return;
+                }
                 DateTime tmpSysDateTime = DateTime.Parse(TBEDate.Text);
                 TBEDate.Text = WebDateFun.GetDateStr(tmpSysDateTime, true, false);
                 int tmpEMonth = tmpSysDateTime.Month;

@@ -352,12 +352,12 @@ namespace UI.MelriNo.Web
             li1.Value = "A";
             li1.Text = "全部(本年度)";
             // "A" and "B" go to positions 1 and 2, which keeps item 0, the first bound entry, in
-            // front. Insert throws if DDLPlan is empty at this point.
-            this.DDLPlan.Items.Insert(1, li1);
+            // front. With no entry at all they are the only two.
+            this.DDLPlan.Items.Insert(System.Math.Min(1, this.DDLPlan.Items.Count), li1);
             ListItem li2 = new ListItem();
             li2.Value = "B";
             li2.Text = "全部(以前年度)";
-            this.DDLPlan.Items.Insert(2, li2);
+            this.DDLPlan.Items.Insert(System.Math.Min(2, this.DDLPlan.Items.Count), li2);
         }
         #endregion
         /// <summary>
@@ -576,6 +576,11 @@ namespace UI.MelriNo.Web
                 TBBDate.Text = WebDateFun.GetDateStr(dteTDate, true, false);
             }
             TBEDate.Text = WebDateFun.StrToDate(TBEDate.Text, 31);
+            if (TBEDate.Text == "")
+            {
+                WebMsgBox.Show("請輸入正確的截止日期");
+                return;
+            }
             System.DateTime sBDate = System.DateTime.Parse(TBEDate.Text);
             TBEDate.Text = WebDateFun.GetDateStr(sBDate, true, false);             //截止日期
             // iDteMonth comes from the end date.

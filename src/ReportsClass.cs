@@ -585,6 +585,10 @@ namespace UI.MelriNo.Web
                     string kindStr = ColumnTitle[2].ToString();
 
                     string AccWhere = "IsNull(acvPlanCode,'') Like '" + tCode + "%' And IsNull(acvOutlayCode, '') Like '" + dr["oulOutlayCode"].ToString() + "%'";
+                    if (dCode != "")
+                    {
+                        AccWhere += " And IsNull(acvBgtDepCode,'')='" + dCode + "'";
+                    }
 
                     for (int i = dr["oulOutlayCode"].ToString().Length; i <= oMaxlen; i++)
                     {
@@ -1125,7 +1129,7 @@ namespace UI.MelriNo.Web
                     }
                     //第三層
                     oRange = (Excel.Range)oSheet.Cells[5, i];
-                    if (tOutTitle3 != oRange.Value2.ToString())
+                    if (tOutTitle3 != Convert.ToString(oRange.Value2))
                     {
                         if (tColMerge3 > 0)
                         {
@@ -1137,12 +1141,12 @@ namespace UI.MelriNo.Web
                             {
 
                             }
-                            tOutTitle3 = oRange.Value2.ToString();
+                            tOutTitle3 = Convert.ToString(oRange.Value2);
                             tColMerge3 = i;
                         }
                         else
                         {
-                            tOutTitle3 = oRange.Value2.ToString();
+                            tOutTitle3 = Convert.ToString(oRange.Value2);
                             tColMerge3 = i;
                         }
                     }
@@ -1152,7 +1156,7 @@ namespace UI.MelriNo.Web
                     }
                     //第四層
                     oRange = (Excel.Range)oSheet.Cells[6, i];
-                    if (tOutTitle4 != oRange.Value2.ToString())
+                    if (tOutTitle4 != Convert.ToString(oRange.Value2))
                     {
                         if (tColMerge4 > 0)
                         {
@@ -1164,12 +1168,12 @@ namespace UI.MelriNo.Web
                             {
 
                             }
-                            tOutTitle4 = oRange.Value2.ToString();
+                            tOutTitle4 = Convert.ToString(oRange.Value2);
                             tColMerge4 = i;
                         }
                         else
                         {
-                            tOutTitle4 = oRange.Value2.ToString();
+                            tOutTitle4 = Convert.ToString(oRange.Value2);
                             tColMerge4 = i;
                         }
                     }
@@ -1232,7 +1236,7 @@ namespace UI.MelriNo.Web
 
                                 try
                                 {
-                                    oSheet.get_Range(vExcelRpt.IntToLetter(tColMerge1) + (rc - 1).ToString() + ":" + vExcelRpt.IntToLetter(tColMerge1) + (rc).ToString(), Type.Missing).Merge(Type.Missing);
+                                    oSheet.get_Range(vExcelRpt.IntToLetter(tColMerge3) + (rc - 1).ToString() + ":" + vExcelRpt.IntToLetter(tColMerge3) + (rc).ToString(), Type.Missing).Merge(Type.Missing);
                                 }
                                 catch (Exception)
                                 {

@@ -27,6 +27,11 @@ namespace MelriNo.Tests
             // this year's budgeted outlays, then the earlier-year one without a year
             Assert.Equal(new[] { "", "115:3-1", "115:3-11", "115:3-12", "115:3-2", "115:3-21", "3-11" }, browser.Options("DDLOul").Select(o => o.Value));
             Assert.Contains("114:P-020101", browser.Options("DDLPlan").Select(o => o.Value));
+
+            // a year with no plans at all still offers the two whole-year choices
+            browser = new Browser().SignIn(year: "116");
+            browser.Open(Page + "?Mode=2&RptFlag=51&GroupOrder=計");
+            Assert.Equal(new[] { "A", "B" }, browser.Options("DDLPlan").Select(o => o.Value));
         }
 
         [Fact]
@@ -42,6 +47,11 @@ namespace MelriNo.Tests
             Assert.Equal(1400 / 2750.0, double.Parse(Cell(sheet, row, "預計執行率")), 10);
             Assert.Equal(new[] { "10700", "4900", "3500", "500" }, new[] { "預算數", "會簽數", "實支數", "暫付數" }.Select(c => Cell(sheet, Rows(sheet).Last(), c)));
             Assert.Equal("資料期間：中華民國 115年01月01日 至 115年12月31日 ", sheet.GetRow(sheet.LastRowNum - 1).GetCell(0).ToString());
+
+            var browser = new Browser().SignIn();
+            browser.Open(Page + "?Mode=2&RptFlag=51&GroupOrder=計用");
+            Assert.Equal("text/html", browser.Press("BtnPrint", P("TBEDate", "")).Content.Headers.ContentType.MediaType);
+            Assert.Contains("alert('請輸入正確的截止日期');", browser.Page);
         }
 
         [Fact]

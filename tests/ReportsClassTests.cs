@@ -21,9 +21,9 @@ namespace MelriNo.Tests
                 cn.Open();
                 // passed entries of voucher kind 3 and up, not of exchange kind 4: 700 - 100 actual and 250 advance by 06/30
                 DataTable dt = ReportsClass.GetTMAccDT(115, "115/06/30", cn, null);
-                Assert.Equal(new[] { "P-020101|D02|3-11|250|600" }, Lines(dt));
+                Assert.Equal(new[] { "P-020101|D02|3-11|250|600", "P-020101|D03|3-11|0|80" }, Lines(dt));
                 dt = ReportsClass.GetTMAccDT(115, "2026/12/31", cn, null);
-                Assert.Equal(new[] { "P-020101|D02|3-11|250|600", "P-020101|D02|3-21|0|2000" }, Lines(dt));
+                Assert.Equal(new[] { "P-020101|D02|3-11|250|600", "P-020101|D02|3-21|0|2000", "P-020101|D03|3-11|0|80", "P-020109|D02|3-11|0|40" }, Lines(dt));
             }
         }
 
