@@ -101,10 +101,10 @@ namespace UI.MelriNo.Web
             }
             // Prior-year plans are appended after the plans bound above, so the list holds this
             // year's plans first and then the earlier-year ones.
-            GetProviesPlan();
+            GetPreviousPlan();
         }
 
-        private void GetProviesPlan()
+        private void GetPreviousPlan()
         {
             DataTable dt = null;
             string strSQL = "";
@@ -138,18 +138,18 @@ namespace UI.MelriNo.Web
                 DDLPlan.Items.Add(li);
             }
 
-            System.Web.UI.WebControls.ListItem li直接成本 = new System.Web.UI.WebControls.ListItem();
-            li直接成本.Value = "A";
-            li直接成本.Text = "全部(本年度)";
+            System.Web.UI.WebControls.ListItem liAllThisYear = new System.Web.UI.WebControls.ListItem();
+            liAllThisYear.Value = "A";
+            liAllThisYear.Text = "全部(本年度)";
             // "A" and "B" go in at positions 1 and 2, behind whatever item the binding put first.
             // BtnPrint_Click treats these two values as whole-year choices, not as plan codes.
             // With no item bound they are the only two.
-            DDLPlan.Items.Insert(System.Math.Min(1, DDLPlan.Items.Count), li直接成本);
+            DDLPlan.Items.Insert(System.Math.Min(1, DDLPlan.Items.Count), liAllThisYear);
 
-            System.Web.UI.WebControls.ListItem li間接成本 = new System.Web.UI.WebControls.ListItem();
-            li間接成本.Value = "B";
-            li間接成本.Text = "全部(以前年度)";
-            DDLPlan.Items.Insert(System.Math.Min(2, DDLPlan.Items.Count), li間接成本);
+            System.Web.UI.WebControls.ListItem liAllEarlierYears = new System.Web.UI.WebControls.ListItem();
+            liAllEarlierYears.Value = "B";
+            liAllEarlierYears.Text = "全部(以前年度)";
+            DDLPlan.Items.Insert(System.Math.Min(2, DDLPlan.Items.Count), liAllEarlierYears);
 
 
         }
@@ -424,10 +424,10 @@ namespace UI.MelriNo.Web
             }
             else
             {
-                string tmpAS = "";
+                string tmpFilter = "";
                 string tmpPlanCode = "";
-                int tmpPlanResult = 0;
-                string tmpCodeVer = null;
+                int tmpOutlayYear = 0;
+                string tmpBgtKind = null;
 
                 //抓取民國年生成西元年日期
                 TBEDate.Text = WebDateFun.StrToDate(TBEDate.Text, 31);
@@ -444,22 +444,22 @@ namespace UI.MelriNo.Web
                 // and pass the matching code version. They add no plan filter.
                 if (DDLPlan.SelectedValue == "A")
                 {
-                    tmpAS = " IsNull(M.acmBgtKind ,'0') ='0' ";
-                    tmpCodeVer = "0";
+                    tmpFilter = " IsNull(M.acmBgtKind ,'0') ='0' ";
+                    tmpBgtKind = "0";
                 }
                 else if (DDLPlan.SelectedValue == "B")
                 {
-                    tmpAS = " IsNull(M.acmBgtKind ,'0') ='1' ";
-                    tmpCodeVer = "1";
+                    tmpFilter = " IsNull(M.acmBgtKind ,'0') ='1' ";
+                    tmpBgtKind = "1";
                 }
                 else
                 {
                     // SelectedValue is the first selected item only. Its version and code become
-                    // tmpPlanResult and tmpPlanCode, and every selected plan still goes into
+                    // tmpOutlayYear and tmpPlanCode, and every selected plan still goes into
                     // tmpSplan below.
                     if (DDLPlan.SelectedValue != "")
                     {
-                        tmpPlanResult = ExtenNum.ToMyInteger(DDLPlan.SelectedValue.Split(':')[0]);
+                        tmpOutlayYear = ExtenNum.ToMyInteger(DDLPlan.SelectedValue.Split(':')[0]);
                         tmpPlanCode = DDLPlan.SelectedValue.Split(':')[1];
                     }
                 }
@@ -500,23 +500,23 @@ namespace UI.MelriNo.Web
                 }
 
                 // With "A" or "B" plus specific plans, both the budget kind and the plan terms
-                // apply. With plans only, tmpAS is the plan terms alone.
+                // apply. With plans only, tmpFilter is the plan terms alone.
                 if (tmpSplan != "")
                 {
-                    if (!string.IsNullOrEmpty(tmpAS)) 
+                    if (!string.IsNullOrEmpty(tmpFilter)) 
                     {
-                        tmpAS = tmpAS + " And " + tmpSplan;
+                        tmpFilter = tmpFilter + " And " + tmpSplan;
                     }
                     else
                     {
-                        tmpAS += tmpSplan;
+                        tmpFilter += tmpSplan;
                     }
                 }
 
-                string _SLinkAct = "";
-                System.Data.IDataParameterCollection _Missing = null;
+                string strWhere = "";
+                System.Data.IDataParameterCollection parCol = null;
                 //抓取報表資料
-                DataTable dtActReport = ReportsClass.ShowReport52("用計預", TBEDate.Text, null, ToolsFun.StrFun.atoi(intDefYear), null, ToolsFun.StrFun.atoi(tmpPlanResult), null, null, DDLBgtDep.SelectedValue, null, null, null, null, null, null, null, null, null, false, false, false, false, ", plnPlanCode, oulOutlayCode, acmBgtUnitNo", "", "", 2, ref _SLinkAct, _Missing, -1, -1, tmpAS, true, true, true, true, true, 1, null, 3, 0, true, "0", tmpCodeVer, false, 
+                DataTable dtActReport = ReportsClass.ShowReport52("用計預", TBEDate.Text, null, ToolsFun.StrFun.atoi(intDefYear), null, ToolsFun.StrFun.atoi(tmpOutlayYear), null, null, DDLBgtDep.SelectedValue, null, null, null, null, null, null, null, null, null, false, false, false, false, ", plnPlanCode, oulOutlayCode, acmBgtUnitNo", "", "", 2, ref strWhere, parCol, -1, -1, tmpFilter, true, true, true, true, true, 1, null, 3, 0, true, "0", tmpBgtKind, false, 
                     "", CBActRP.Checked, CBActTP.Checked, CBBgt.Checked, CBBgtMonth.Checked , CBAccRP.Checked, CBAccTP.Checked, CBDelOulMoneyZero.Checked);
 
                 // The hidden field's token is sent back as a cookie in the same response as the

@@ -22,7 +22,7 @@ using UI.MelriNo.Web;
 
 namespace UI.MelriNo.Web
 {
-    public class FrmPrint01 : MyBasePage    //    Page
+    public class FrmPrint01 : MyBasePage
     {
         #region 頁面控制項
         protected System.Web.UI.HtmlControls.HtmlForm form1;
@@ -194,10 +194,10 @@ namespace UI.MelriNo.Web
             if (strDefGroupOrder != null)
             {
                 ListItem li = null;
-                char[] strlen = strDefGroupOrder.ToString().ToCharArray();
-                for (int i = 0; i <= strlen.Length - 1; i++)
+                char[] arrGroup = strDefGroupOrder.ToString().ToCharArray();
+                for (int i = 0; i <= arrGroup.Length - 1; i++)
                 {
-                    li = ListBox2.Items.FindByValue(strlen[i].ToString());
+                    li = ListBox2.Items.FindByValue(arrGroup[i].ToString());
                     if (li != null)
                     {
                         ListBox1.Items.Add(li);
@@ -238,7 +238,7 @@ namespace UI.MelriNo.Web
             {
                 DDLPlan.BindListControl(BaseCodeDT.GetDepPlanDT(null, this.intDefYear, this.DDLBgtDep.SelectedValue, null, strDate, "1", ":", false, "2", null, null, false, false));
             }
-            GetProviesPlan();
+            GetPreviousPlan();
         }
         #endregion
         #region 科目及其他
@@ -306,7 +306,7 @@ namespace UI.MelriNo.Web
         private void LoadPreviousOul()
         {
             // Outlays of earlier-year visas go in without a "year:" prefix, which BtnPrint_Click reads
-            // as an earlier-year outlay. The unit is chosen as in GetProviesPlan.
+            // as an earlier-year outlay. The unit is chosen as in GetPreviousPlan.
             System.Data.SqlClient.SqlConnection CN = null;
             System.Data.SqlClient.SqlTransaction TN = null;
             string strSQLQuery = this.GetLastPlanCodeSQL(this.intDefYear, objParamBox.Get_Mode == "2" ? null : this.DDLBgtDep.SelectedValue, null, null, null, null, 0, null,
@@ -322,7 +322,7 @@ namespace UI.MelriNo.Web
         }
         #endregion
         #region 計劃獲取
-        private void GetProviesPlan()
+        private void GetPreviousPlan()
         {
             System.Data.DataTable dtblQuery = null;
             System.Data.SqlClient.SqlConnection CN = null;
@@ -348,16 +348,16 @@ namespace UI.MelriNo.Web
                 li.Text = dtblQuery.Rows[i][1].ToString();
                 this.DDLPlan.Items.Add(li);
             }
-            ListItem li1 = new ListItem();
-            li1.Value = "A";
-            li1.Text = "全部(本年度)";
+            ListItem liAllThisYear = new ListItem();
+            liAllThisYear.Value = "A";
+            liAllThisYear.Text = "全部(本年度)";
             // "A" and "B" go to positions 1 and 2, which keeps item 0, the first bound entry, in
             // front. With no entry at all they are the only two.
-            this.DDLPlan.Items.Insert(System.Math.Min(1, this.DDLPlan.Items.Count), li1);
-            ListItem li2 = new ListItem();
-            li2.Value = "B";
-            li2.Text = "全部(以前年度)";
-            this.DDLPlan.Items.Insert(System.Math.Min(2, this.DDLPlan.Items.Count), li2);
+            this.DDLPlan.Items.Insert(System.Math.Min(1, this.DDLPlan.Items.Count), liAllThisYear);
+            ListItem liAllEarlierYears = new ListItem();
+            liAllEarlierYears.Value = "B";
+            liAllEarlierYears.Text = "全部(以前年度)";
+            this.DDLPlan.Items.Insert(System.Math.Min(2, this.DDLPlan.Items.Count), liAllEarlierYears);
         }
         #endregion
         /// <summary>
@@ -581,37 +581,37 @@ namespace UI.MelriNo.Web
                 WebMsgBox.Show("請輸入正確的截止日期");
                 return;
             }
-            System.DateTime sBDate = System.DateTime.Parse(TBEDate.Text);
-            TBEDate.Text = WebDateFun.GetDateStr(sBDate, true, false);             //截止日期
+            System.DateTime sEDate = System.DateTime.Parse(TBEDate.Text);
+            TBEDate.Text = WebDateFun.GetDateStr(sEDate, true, false);             //截止日期
             // iDteMonth comes from the end date.
-            int iDteMonth = sBDate.Month;
+            int iDteMonth = sEDate.Month;
 
             //計劃別
             string strBgtKind = null;                                //計劃/其它
-            int iPlanCode = 0;                                    //公式代號
+            int iOutlayYear = 0;                                  //計畫年度
             string strPlanCode = null;                               //計劃代號
-            string strVisa = null;
+            string sBgtKind = null;
             string strOulCode = null;
 
-            // "A" limits the report to budget kind '0' and "B" to kind '1'. strVisa carries the
+            // "A" limits the report to budget kind '0' and "B" to kind '1'. sBgtKind carries the
             // same choice into the report.
             if (DDLPlan.SelectedValue == "A")
             {
                 strBgtKind = " IsNull(M.acmBgtKind ,'0') ='0' ";
-                strVisa = "0";
+                sBgtKind = "0";
             }
             else if (DDLPlan.SelectedValue == "B")
             {
                 strBgtKind = " IsNull(M.acmBgtKind ,'0') ='1' ";
-                strVisa = "1";
+                sBgtKind = "1";
             }
             else
             {
                 if (DDLPlan.SelectedValue != "")
                 {
-                    // The plan value is "year:code". The year becomes iPlanCode and the code
+                    // The plan value is "year:code". The year becomes iOutlayYear and the code
                     // becomes strPlanCode.
-                    iPlanCode = DDLPlan.SelectedValue.Split(new char[] { ':' })[0].ToMyInteger();
+                    iOutlayYear = DDLPlan.SelectedValue.Split(new char[] { ':' })[0].ToMyInteger();
                     strPlanCode = DDLPlan.SelectedValue.Split(new char[] { ':' })[1];
                 }
             }
@@ -623,15 +623,15 @@ namespace UI.MelriNo.Web
                 {
                     // For the current year, the version of the chosen outlay overrides the plan
                     // year.
-                    if (strVisa == "0")
+                    if (sBgtKind == "0")
                     {
-                        iPlanCode = DDLOul.SelectedValue.Split(new char[] { ':' })[0].ToMyInteger();
+                        iOutlayYear = DDLOul.SelectedValue.Split(new char[] { ':' })[0].ToMyInteger();
                     }
                     else
                     {
                         if (DDLPlan.SelectedValue == "")
                         {
-                            iPlanCode = 0;
+                            iOutlayYear = 0;
                         }
                     }
                     strOulCode = DDLOul.SelectedValue.Split(new char[] { ':' })[1];
@@ -641,19 +641,19 @@ namespace UI.MelriNo.Web
                     if (DDLPlan.SelectedValue == "")
                     {
                         strBgtKind = " IsNull(M.acmBgtKind ,'0') ='1' ";
-                        strVisa = "1";
+                        sBgtKind = "1";
                     }
-                    iPlanCode = 0;
+                    iOutlayYear = 0;
                     strOulCode = DDLOul.SelectedValue;
                 }
             }
             string strCtrlBiz = null;
             if (DDLBiz.SelectedValue != "")
 			{
-				// Likewise, a chosen business category sets iPlanCode from its version, but only
+				// Likewise, a chosen business category sets iOutlayYear from its version, but only
 				// for the current year.
-				if (strVisa == "0"){
-					iPlanCode = DDLBiz.SelectedValue.Split(new char[]{':'})[0].ToMyInteger();
+				if (sBgtKind == "0"){
+					iOutlayYear = DDLBiz.SelectedValue.Split(new char[]{':'})[0].ToMyInteger();
 				}
 				strCtrlBiz =  DDLBiz.SelectedValue.Split(new char[]{':'})[1];
 			}
@@ -792,11 +792,11 @@ namespace UI.MelriNo.Web
             // Only report flags 51 and 53 fill dtblQuery.
             if (this.objParamBox.Item("RptFlag").ToString() == "51" || this.objParamBox.Item("RptFlag").ToString() == "53")
             {
-                dtblQuery = ReportsClass.ShowReport51(TBGroupFiled.Value, TBEDate.Text, null, StrFun.atoi(intDefYear), null, StrFun.atoi(iPlanCode), DDLBgtSource.SelectedValue,
+                dtblQuery = ReportsClass.ShowReport51(TBGroupFiled.Value, TBEDate.Text, null, StrFun.atoi(intDefYear), null, StrFun.atoi(iOutlayYear), DDLBgtSource.SelectedValue,
                                                       DDLAccKind.SelectedValue, DDLBgtDep.SelectedValue, DDLWorkDep.SelectedValue, strCtrlBiz, null, strOulCode, TBStaffName.Text.Trim(),
                                                       TBMemo.Text.Trim(), TBPayName.Text.Trim(), TBacmWordNum.Text.Trim(), TBCaseNo.Text.Trim(), CBBidMoney.Checked, CBBidLeft.Checked,
                                                       CBOffSetLeft.Checked, CBCloseLeft.Checked, null, sPlanLevel, sOulLevel,
-                                                      2, ref strWhere, parCol, -1, -1, strBgtKind, true, true, true, true, true, CBShowLevel.Checked ? 1 : 0, null, 3, PageSize, true, CBAccNo.Checked ? "1" : "0", strVisa, false, sStatus, strSelDetailBgt);
+                                                      2, ref strWhere, parCol, -1, -1, strBgtKind, true, true, true, true, true, CBShowLevel.Checked ? 1 : 0, null, 3, PageSize, true, CBAccNo.Checked ? "1" : "0", sBgtKind, false, sStatus, strSelDetailBgt);
             }
 
             // The cookie returns the page's hidden download token together with the file response.
@@ -818,10 +818,10 @@ namespace UI.MelriNo.Web
                         // Values taken from the category are placed in SQL literals with their
                         // quotes doubled.
                         string strSQL = " Select Distinct dpzDepCode From codCtrlDepBiz Where codCodeVer =" + DDLBiz.SelectedValue.Split(new char[] { ':' })[0].ToMyInteger() + " And dpzBizCode ='" + DDLBiz.SelectedValue.Split(new char[] { ':' })[1].Replace("'", "''") + "' And dpzDepCode ='" + strDefDepNo.Replace("'", "''") + "' ";
-                        string RetrunValue = null;
+                        string ReturnValue = null;
                         System.Data.SqlClient.SqlConnection CN = null;
-                        RetrunValue = DBSQLTool.GetDBVal(strSQL, ref CN).ToMyString();
-                        if (RetrunValue != "")
+                        ReturnValue = DBSQLTool.GetDBVal(strSQL, ref CN).ToMyString();
+                        if (ReturnValue != "")
                         {
                             return "OK";
                         }
