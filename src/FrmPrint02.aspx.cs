@@ -516,7 +516,7 @@ namespace UI.MelriNo.Web
                 string strWhere = "";
                 System.Data.IDataParameterCollection parCol = null;
                 //抓取報表資料
-                DataTable dtActReport = ReportsClass.ShowReport52("用計預", TBEDate.Text, null, ToolsFun.StrFun.atoi(intDefYear), null, ToolsFun.StrFun.atoi(tmpOutlayYear), null, null, DDLBgtDep.SelectedValue, null, null, null, null, null, null, null, null, null, false, false, false, false, ", plnPlanCode, oulOutlayCode, acmBgtUnitNo", "", "", 2, ref strWhere, parCol, -1, -1, tmpFilter, true, true, true, true, true, 1, null, 3, 0, true, "0", tmpBgtKind, false, 
+                DataTable dtActReport = ReportsClass.ShowReport52("用計預", TBEDate.Text, null, intDefYear, null, tmpOutlayYear, null, null, DDLBgtDep.SelectedValue, null, null, null, null, null, null, null, null, null, false, false, false, false, ", plnPlanCode, oulOutlayCode, acmBgtUnitNo", "", "", 2, ref strWhere, parCol, -1, -1, tmpFilter, true, true, true, true, true, 1, null, 3, 0, true, "0", tmpBgtKind, false, 
                     "", CBActRP.Checked, CBActTP.Checked, CBBgt.Checked, CBBgtMonth.Checked , CBAccRP.Checked, CBAccTP.Checked, CBDelOulMoneyZero.Checked);
 
                 // The hidden field's token is sent back as a cookie in the same response as the
@@ -532,7 +532,7 @@ namespace UI.MelriNo.Web
                 // The file name comes from the page parameter RptFlag. Default year and end month
                 // are passed for the workbook.
                 ReportsClass.ShowExcel(dtActReport, "Report" + objParamBox.Item("RptFlag").ToString() + ".xls", null, true, null
-                    , true, null, 1, 0, "3", null, null, ToolsFun.StrFun.atoi(intDefYear), tmpEMonth, isColMerge);
+                    , true, null, 1, 0, "3", null, null, intDefYear, tmpEMonth, isColMerge);
             }
             #endregion
             return;

@@ -127,15 +127,15 @@ namespace UI.MelriNo.Web
                 // covers only the current month.
                 if (intDefYear < (System.DateTime.Now.Year - 1911))
                 {
-                    TBBDate.Text = DB.Base.BIZ.BaseBiz.WDateToCDate(((intDefYear + 1911).ToString() + "/" + "01" + "/" + "01").ToString());
-                    TBEDate.Text = DB.Base.BIZ.BaseBiz.WDateToCDate(((intDefYear + 1911).ToString() + "/" + "12" + "/" + "31").ToString());
+                    TBBDate.Text = DB.Base.BIZ.BaseBiz.WDateToCDate((intDefYear + 1911).ToString() + "/" + "01" + "/" + "01");
+                    TBEDate.Text = DB.Base.BIZ.BaseBiz.WDateToCDate((intDefYear + 1911).ToString() + "/" + "12" + "/" + "31");
                 }
                 else
                 {
-                    TBBDate.Text = DB.Base.BIZ.BaseBiz.WDateToCDate(((intDefYear + 1911).ToString() + "/" + System.DateTime.Now.Month.ToString("00") + "/" + "1").ToString());
+                    TBBDate.Text = DB.Base.BIZ.BaseBiz.WDateToCDate((intDefYear + 1911).ToString() + "/" + System.DateTime.Now.Month.ToString("00") + "/" + "1");
                     // DaysInMonth gives the real last day of the month, so February 2024 ends on
                     // day 29 and not 28 or 31.
-                    TBEDate.Text = DB.Base.BIZ.BaseBiz.WDateToCDate(((intDefYear + 1911).ToString() + "/" + System.DateTime.Now.Month.ToString("00") + "/" + System.DateTime.DaysInMonth(intDefYear + 1911, System.DateTime.Now.Month).ToString()).ToString());
+                    TBEDate.Text = DB.Base.BIZ.BaseBiz.WDateToCDate((intDefYear + 1911).ToString() + "/" + System.DateTime.Now.Month.ToString("00") + "/" + System.DateTime.DaysInMonth(intDefYear + 1911, System.DateTime.Now.Month).ToString());
                 }
 
                 LoadYearData();
@@ -194,7 +194,7 @@ namespace UI.MelriNo.Web
             if (strDefGroupOrder != null)
             {
                 ListItem li = null;
-                char[] arrGroup = strDefGroupOrder.ToString().ToCharArray();
+                char[] arrGroup = strDefGroupOrder.ToCharArray();
                 for (int i = 0; i <= arrGroup.Length - 1; i++)
                 {
                     li = ListBox2.Items.FindByValue(arrGroup[i].ToString());
@@ -792,7 +792,7 @@ namespace UI.MelriNo.Web
             // Only report flags 51 and 53 fill dtblQuery.
             if (this.objParamBox.Item("RptFlag").ToString() == "51" || this.objParamBox.Item("RptFlag").ToString() == "53")
             {
-                dtblQuery = ReportsClass.ShowReport51(TBGroupFiled.Value, TBEDate.Text, null, StrFun.atoi(intDefYear), null, StrFun.atoi(iOutlayYear), DDLBgtSource.SelectedValue,
+                dtblQuery = ReportsClass.ShowReport51(TBGroupFiled.Value, TBEDate.Text, null, intDefYear, null, iOutlayYear, DDLBgtSource.SelectedValue,
                                                       DDLAccKind.SelectedValue, DDLBgtDep.SelectedValue, DDLWorkDep.SelectedValue, strCtrlBiz, null, strOulCode, TBStaffName.Text.Trim(),
                                                       TBMemo.Text.Trim(), TBPayName.Text.Trim(), TBacmWordNum.Text.Trim(), TBCaseNo.Text.Trim(), CBBidMoney.Checked, CBBidLeft.Checked,
                                                       CBOffSetLeft.Checked, CBCloseLeft.Checked, null, sPlanLevel, sOulLevel,

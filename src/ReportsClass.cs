@@ -49,11 +49,9 @@ namespace UI.MelriNo.Web
 
             string payDetailTmpDT = "";
 
-            payDetailTmpDT = DB.LSBAct.DAT.ReportFun.CreatePayDetailTmpDT(EDateStr, null, 2, ToolsFun.StrFun.atoi(acmYear), true, true, true, true, true, "##TC02", ref RptCn, parReloadFlag, parPassMod);
+            payDetailTmpDT = DB.LSBAct.DAT.ReportFun.CreatePayDetailTmpDT(EDateStr, null, 2, acmYear, true, true, true, true, true, "##TC02", ref RptCn, parReloadFlag, parPassMod);
 
-            int.TryParse(TopCnt.ToString(), out TopCnt);
-
-            outDT = DB.LSBAct.DAT.ReportFun.GetPayGroupDT(GroupOrder, EDateStr, null, acmYear, null, ToolsFun.StrFun.atoi(acvOutlayYear), acvBgtSourceCode, acvAccKind, acmBgtUnitNo, acmWorkUnitNo, acvBizCode, plnPlanCode, oulOutlayCode, acmWorkUserNo
+            outDT = DB.LSBAct.DAT.ReportFun.GetPayGroupDT(GroupOrder, EDateStr, null, acmYear, null, acvOutlayYear, acvBgtSourceCode, acvAccKind, acmBgtUnitNo, acmWorkUnitNo, acvBizCode, plnPlanCode, oulOutlayCode, acmWorkUserNo
                           , acmMemo, acmPayName, acmWordNum, acmProdCaseNum, ChkV2Flag, ChkV2ResFlag, ChkPrePayFlag, ChkNoFinalFlag, SelectField, plnLevel, oulLevel, 2, ref SQL, ref Params, EMonth, SMonth, Filter, UserRes1Flag, Kind1Res2_3_11Flag, Kind2Res3_11Flag, Kind3Res11Flag, Kind11Res12Flag, ShowLevelFlag, GroupFilter, SubPlanLevel, TopCnt, false, parAccNoFlag, parBgtKind, payDetailTmpDT, ref RptCn,  null, false, parPassMod,  parBgtFilter, "1");
 
             outDT.Columns.Add("AdjustBudget");
@@ -272,9 +270,7 @@ namespace UI.MelriNo.Web
 
             string payDetailTmpDT = "";
 
-            payDetailTmpDT = DB.LSBAct.DAT.ReportFun.CreatePayDetailTmpDT(EDateStr, null, 2, ToolsFun.StrFun.atoi(acmYear), true, true, true, true, true, "##TC02", ref RptCn, parReloadFlag, parPassMod);
-
-            int.TryParse(TopCnt.ToString(), out TopCnt);
+            payDetailTmpDT = DB.LSBAct.DAT.ReportFun.CreatePayDetailTmpDT(EDateStr, null, 2, acmYear, true, true, true, true, true, "##TC02", ref RptCn, parReloadFlag, parPassMod);
 
             MyDBTools.DBBaseTool.ParameterCollection outParams = new MyDBTools.DBBaseTool.ParameterCollection();
 
@@ -463,7 +459,7 @@ namespace UI.MelriNo.Web
 
             int oMaxlen = DBSQLTool.GetDBTable(tSqlOrder, ref RptCn).Rows[0][0].ToMyInteger();
 
-            outDT = DB.LSBAct.DAT.ReportFun.GetPayGroupDT(GroupOrder, EDateStr, null, acmYear, null, ToolsFun.StrFun.atoi(acvOutlayYear), acvBgtSourceCode, acvAccKind, acmBgtUnitNo, acmWorkUnitNo, acvBizCode, plnPlanCode, oulOutlayCode, acmWorkUserNo
+            outDT = DB.LSBAct.DAT.ReportFun.GetPayGroupDT(GroupOrder, EDateStr, null, acmYear, null, acvOutlayYear, acvBgtSourceCode, acvAccKind, acmBgtUnitNo, acmWorkUnitNo, acvBizCode, plnPlanCode, oulOutlayCode, acmWorkUserNo
                           , acmMemo, acmPayName, acmWordNum, acmProdCaseNum, ChkV2Flag, ChkV2ResFlag, ChkPrePayFlag, ChkNoFinalFlag, SelectField, plnLevel, oulLevel, 2, ref SQL, ref Params, EMonth, SMonth, Filter, UserRes1Flag, Kind1Res2_3_11Flag, Kind2Res3_11Flag, Kind3Res11Flag, Kind11Res12Flag, ShowLevelFlag, GroupFilter, SubPlanLevel, TopCnt, false, parAccNoFlag, parBgtKind, payDetailTmpDT, ref RptCn, null, false, parPassMod, null, "1");
 
             Dictionary<string, int> typeKind = new Dictionary<string, int>();
@@ -560,17 +556,17 @@ namespace UI.MelriNo.Web
                 }
 
                 if (parBgtFlag)
-                    sTypeKind.Add((i * subKind) + typeKind["B"].ToMyInteger(), SubTitle + ";B");
+                    sTypeKind.Add((i * subKind) + typeKind["B"], SubTitle + ";B");
                 if (parBgtMonthFlag)
-                    sTypeKind.Add((i * subKind) + typeKind["BM"].ToMyInteger(), SubTitle + ";BM");
+                    sTypeKind.Add((i * subKind) + typeKind["BM"], SubTitle + ";BM");
                 if (parActRPFlag)
-                    sTypeKind.Add((i * subKind) + typeKind["ActRP"].ToMyInteger(), SubTitle + ";ActRP");
+                    sTypeKind.Add((i * subKind) + typeKind["ActRP"], SubTitle + ";ActRP");
                 if (parActTPFlag)
-                    sTypeKind.Add((i * subKind) + typeKind["ActTP"].ToMyInteger(), SubTitle + ";ActTP");
+                    sTypeKind.Add((i * subKind) + typeKind["ActTP"], SubTitle + ";ActTP");
                 if (parAccRPFlag)
-                    sTypeKind.Add((i * subKind) + typeKind["AccRP"].ToMyInteger(), SubTitle + ";AccRP");
+                    sTypeKind.Add((i * subKind) + typeKind["AccRP"], SubTitle + ";AccRP");
                 if (parAccTPFlag)
-                    sTypeKind.Add((i * subKind) + typeKind["AccTP"].ToMyInteger(), SubTitle + ";AccTP");
+                    sTypeKind.Add((i * subKind) + typeKind["AccTP"], SubTitle + ";AccTP");
 
             }
 
@@ -578,11 +574,11 @@ namespace UI.MelriNo.Web
             {
                 for (int c = 1; c <= sTypeKind.Count; c++)
                 {
-                    string[] ColumnTitle = sTypeKind[c].ToString().Split(';');
+                    string[] ColumnTitle = sTypeKind[c].Split(';');
 
-                    string tCode = ColumnTitle[0].ToString();
-                    string dCode = ColumnTitle[1].ToString();
-                    string kindStr = ColumnTitle[2].ToString();
+                    string tCode = ColumnTitle[0];
+                    string dCode = ColumnTitle[1];
+                    string kindStr = ColumnTitle[2];
 
                     string AccWhere = "IsNull(acvPlanCode,'') Like '" + tCode + "%' And IsNull(acvOutlayCode, '') Like '" + dr["oulOutlayCode"].ToString() + "%'";
                     if (dCode != "")
@@ -616,7 +612,7 @@ namespace UI.MelriNo.Web
 
                     for (int i = 0; i <= outDT.DefaultView.Count - 1; i++)
                     {
-                        BudgetStr = outDT.DefaultView[i]["預算金額"].ToString().Split(';')[0].ToString();
+                        BudgetStr = outDT.DefaultView[i]["預算金額"].ToString().Split(';')[0];
                         double.TryParse(BudgetStr, out BgtNum);
 
                         BgtMonMon += outDT.DefaultView[i]["累計分配數"].ToString().ToMyDouble();
@@ -628,19 +624,19 @@ namespace UI.MelriNo.Web
 
                     if (kindStr == "B")
                     {
-                        dr[sTypeKind[c].ToString()] = BgtMon;
+                        dr[sTypeKind[c]] = BgtMon;
                     }
                     else if (kindStr == "BM")
                     {
-                        dr[sTypeKind[c].ToString()] = BgtMonMon;
+                        dr[sTypeKind[c]] = BgtMonMon;
                     }
                     else if (kindStr == "ActTP")
                     {
-                        dr[sTypeKind[c].ToString()] = PayMon;
+                        dr[sTypeKind[c]] = PayMon;
                     }
                     else if (kindStr == "ActRP")
                     {
-                        dr[sTypeKind[c].ToString()] = RepMon;
+                        dr[sTypeKind[c]] = RepMon;
                     }
 
                     if (parAccRPFlag || parAccTPFlag)
@@ -654,11 +650,11 @@ namespace UI.MelriNo.Web
 
                         if (kindStr == "AccTP")
                         {
-                            dr[sTypeKind[c].ToString()] = AccPayMon;
+                            dr[sTypeKind[c]] = AccPayMon;
                         }
                         else if (kindStr == "AccRP")
                         {
-                            dr[sTypeKind[c].ToString()] = AccRepMon;
+                            dr[sTypeKind[c]] = AccRepMon;
                         }
                     }
                 }
@@ -920,9 +916,9 @@ namespace UI.MelriNo.Web
 
                 if (!string.IsNullOrEmpty(tKind))
                 {
-                    OutTitle1 = tKind.ToString().Split(';')[0].ToString();
-                    OutTitle2 = tKind.ToString().Split(';')[1].ToString();
-                    tKindStr = tKind.ToString().Split(';')[2].ToString();
+                    OutTitle1 = tKind.Split(';')[0];
+                    OutTitle2 = tKind.Split(';')[1];
+                    tKindStr = tKind.Split(';')[2];
                 }
 
                 oRange = (Excel.Range)oSheet.Cells[3, i];
@@ -1266,7 +1262,7 @@ namespace UI.MelriNo.Web
             }
 
             //加入報表筆數
-            vExcelRpt.SetLastRowQty = parLastRowQty.ToMyInteger().ToString();
+            vExcelRpt.SetLastRowQty = parLastRowQty.ToString();
 
             //設定傳出方式
             vExcelRpt.IsDownloadFile = parDownLoadFlag;

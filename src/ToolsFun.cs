@@ -25,11 +25,6 @@ namespace ToolsFun
             int.TryParse(strValue.Substring(0, intLen), out intValue);
             return intValue;
         }
-
-        public static int atoi(int Value)
-        {
-            return Value;
-        }
     }
 
     /// <summary>
