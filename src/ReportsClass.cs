@@ -78,17 +78,17 @@ namespace UI.MelriNo.Web
 
             string InSql;
 
-            string oulOlay;
+            string oulName;
 
             if (oulOutlayCode != null)
             {
                 InSql = DB.BasicData.DAT.BasicData.GetOutlaySql("Select oulOutlayName ", acvOutlayYear.ToString(), oulOutlayCode, null, 1, null, null, "1", "codOutlayCode");
                 
-                oulOlay = DBSQLTool.GetDBVal(InSql, ref RptCn).ToString();
+                oulName = DBSQLTool.GetDBVal(InSql, ref RptCn).ToString();
             }
             else
             {
-                oulOlay= "全部";
+                oulName= "全部";
             }
             string bgtSource;
             if (acvBgtSourceCode != null)
@@ -135,27 +135,27 @@ namespace UI.MelriNo.Web
             {
                 BizName = "全部";
             }
-            string plnOlay;
+            string planName;
             if (plnPlanCode != null)
             {
                 DataTable PlanDT = null;
                 PlanDT = DB.BasicData.DAT.BasicDataDT.GetPlanDT("", acvOutlayYear, null, null, "2", null, null, false
                                                             , " and '" + plnPlanCode.Replace("'", "''") + "' Like A.plnPlanCode + '%' ", null, RptCn, "codPlanCode");
-                plnOlay = "";
+                planName = "";
                 for (int i = 0; i <= PlanDT.Rows.Count - 1; i++)
                 {
-                    plnOlay += PlanDT.Rows[i]["plnPlanName"].ToString() + Environment.NewLine;
+                    planName += PlanDT.Rows[i]["plnPlanName"].ToString() + Environment.NewLine;
                 }
             }
             else
             {
-                plnOlay = "全部";
+                planName = "全部";
             }
 
             for (int i = 0; i <= outDT.Rows.Count - 1; i++)
             {
-                outDT.Rows[i]["PlanName"] = plnOlay;
-                outDT.Rows[i]["OulName"] = oulOlay;
+                outDT.Rows[i]["PlanName"] = planName;
+                outDT.Rows[i]["OulName"] = oulName;
                 outDT.Rows[i]["BgtSource"] = bgtSource;
                 outDT.Rows[i]["AccKind"] = accKind;
                 outDT.Rows[i]["BgtDep"] = bgtDep;
@@ -588,11 +588,11 @@ namespace UI.MelriNo.Web
 
                     for (int i = dr["oulOutlayCode"].ToString().Length; i <= oMaxlen; i++)
                     {
-                        string ShaedWhere = "IsNull(plnPlanCode,'') = '" + tCode + "' And IsNull(oulOutlayCode, '') Like '" + dr["oulOutlayCode"].ToString() + "%' And LEN(IsNull(oulOutlayCode, '0')) = '" + i + "'";
+                        string PayWhere = "IsNull(plnPlanCode,'') = '" + tCode + "' And IsNull(oulOutlayCode, '') Like '" + dr["oulOutlayCode"].ToString() + "%' And LEN(IsNull(oulOutlayCode, '0')) = '" + i + "'";
 
-                        ShaedWhere += " And IsNull(acmBgtUnitNo,'')='" + dCode + "'";
+                        PayWhere += " And IsNull(acmBgtUnitNo,'')='" + dCode + "'";
 
-                        outDT.DefaultView.RowFilter = ShaedWhere;
+                        outDT.DefaultView.RowFilter = PayWhere;
 
                         if (outDT.DefaultView.Count > 0)
                         {
